@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
 
@@ -503,5 +507,110 @@ namespace IXRANEX.IXVATOR
 		private System.Windows.Forms.Timer timer;
 
 		private System.ComponentModel.IContainer components;
+
+		private void timer_Tick(object sender, EventArgs e)
+		{
+			IXS_Status status;
+			int state = IXSolver.IXS_GetStatus(this.m_pControl, out status);
+			this.textBox_time.Text = status.time.ToString();
+			this.textBox_step.Text = status.stepSize.ToString();
+			this.textBox_nres.Text = status.iteration.ToString();
+			this.textBox_fail.Text = status.nrFail.ToString();
+			this.textBox_intfail.Text = status.intFail.ToString();
+			this.label_message.Text = Marshal.PtrToStringAnsi(IXSolver.IXS_GetMessage(this.m_pControl));
+			this.TotalStep = status.totalStep;
+			this.SolverStep = status.step;
+			this.SolverProgress = status.progress;
+			if (state < IXSolver.Finished)
+			{
+				return;
+			}
+			this.timer_chart_Tick(sender, e);
+			this.timer.Stop();
+			this.timer_chart.Stop();
+			if (this.AutoClose)
+			{
+				this.Close();
+				return;
+			}
+			this.button_pause.Visible = false;
+			this.button_resume.Visible = false;
+			this.button_stop.Visible = false;
+			this.button_close.Visible = true;
+			this.button_close.Enabled = true;
+		}
+
+		private void button_pause_Click(object sender, EventArgs e)
+		{
+			IXSolver.IXS_Pause(this.m_pControl);
+			this.button_pause.Visible = false;
+		}
+
+		private void button_resume_Click(object sender, EventArgs e)
+		{
+			IXSolver.IXS_Resume(this.m_pControl);
+			this.button_pause.Visible = true;
+		}
+
+		private void button_stop_Click(object sender, EventArgs e)
+		{
+			IXSolver.IXS_Stop(this.m_pControl);
+		}
+
+		private void button_close_Click(object sender, EventArgs e)
+		{
+			this.Close();
+		}
+
+		private void timer_chart_Tick(object sender, EventArgs e)
+		{
+			string file = Marshal.PtrToStringAnsi(IXSolver.IXS_GetResultFile(this.m_pControl));
+			if (!File.Exists(file))
+			{
+				return;
+			}
+			string text;
+			using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+			{
+				text = reader.ReadToEnd();
+			}
+			// Only whole rows: the solver may be writing the last one.
+			string[] rows = text.Substring(0, text.LastIndexOf('\n') + 1).Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			if (rows.Length == 0)
+			{
+				return;
+			}
+			if (this.comboBox_outcol.Items.Count == 0)
+			{
+				this.comboBox_outcol.Items.AddRange(rows[0].Split('\t').Skip(1).ToArray());
+				this.comboBox_charttype.Items.AddRange(new object[] { SeriesChartType.Line, SeriesChartType.Point });
+				this.comboBox_outcol.SelectedIndex = 0;
+				this.comboBox_charttype.SelectedIndex = 0;
+				this.chart.ChartAreas.Add(new ChartArea());
+				this.chart.Series.Add(new Series());
+			}
+			Series series = this.chart.Series[0];
+			series.ChartType = (SeriesChartType)this.comboBox_charttype.SelectedItem;
+			series.Points.Clear();
+			foreach (string row in rows.Skip(1))
+			{
+				string[] values = row.Split('\t');
+				series.Points.AddXY(double.Parse(values[0], CultureInfo.InvariantCulture), double.Parse(values[this.comboBox_outcol.SelectedIndex + 1], CultureInfo.InvariantCulture));
+			}
+		}
+
+		private void chart_MouseDoubleClick(object sender, MouseEventArgs e)
+		{
+			bool show = !this.comboBox_outcol.Visible;
+			this.comboBox_outcol.Visible = show;
+			this.comboBox_charttype.Visible = show;
+			this.ClientSize = new Size(this.ClientSize.Width, show ? this.chart.Bottom + 12 : 237);
+		}
+
+		private void openContainingFolderToolStripMenuItem_Click(object sender, EventArgs e)
+		{
+			string file = Marshal.PtrToStringAnsi(IXSolver.IXS_GetResultFile(this.m_pControl));
+			Process.Start("explorer.exe", "\"" + Path.GetDirectoryName(file) + "\"");
+		}
 	}
 }
